@@ -69,6 +69,7 @@ public class IKunAPITests
     [Fact]
     public void RunManyLines()
     {
+        Assert.Equal("\n2.00\nbbb", Run("ikun.exe_string@@ikun.operation@@1+1\nikun.regular@@b+ abbbc"));
         Assert.Equal("\n2.00\nbbb", IKunAPI.RunAPI(new string[] { "ikun.operation@@1+1", "ikun.regular@@b+ abbbc" }));
     }
 

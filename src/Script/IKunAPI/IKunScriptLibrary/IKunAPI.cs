@@ -757,7 +757,7 @@ namespace IKunScriptLibrary
                         }
                         return new IKunExeStatus(1, iKunAPI.apiDictionary[bF[0]].Invoke(com));
                     }
-                    return new IKunExeStatus(1, iKunAPI.apiDictionary[bF[0]].Invoke(bF[1]));
+                    return new IKunExeStatus(1, iKunAPI.apiDictionary[bF[0]].Invoke(api.Substring(bF[0].Length + 2)));
                 }
                 else
                 {
