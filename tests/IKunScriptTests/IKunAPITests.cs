@@ -29,6 +29,36 @@ public class IKunAPITests
         return Path.Combine(Path.GetTempPath(), "ikun-" + Guid.NewGuid().ToString("N") + "-" + name);
     }
 
+    /// <summary>
+    /// Answers a GET with body and a POST with what it was sent
+    /// </summary>
+    private static HttpListener Serve(string body, out string url)
+    {
+        TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
+        tcp.Start();
+        url = "http://127.0.0.1:" + ((IPEndPoint)tcp.LocalEndpoint).Port + "/";
+        tcp.Stop();
+        HttpListener listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        Task.Run(() =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context = listener.GetContext();
+                string answer = body;
+                if (context.Request.HttpMethod == "POST")
+                {
+                    answer = new StreamReader(context.Request.InputStream).ReadToEnd();
+                }
+                byte[] bytes = Encoding.UTF8.GetBytes(answer);
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        });
+        return listener;
+    }
+
     [Fact]
     public void StringVariables()
     {
@@ -113,6 +143,17 @@ public class IKunAPITests
         Run("ikun.regular@@lo\\w+ logged");
         Assert.Equal("No output log file", Run("ikun.pr_log@@"));
         Assert.Contains("ikun.regular@@lo\\w+ logged", File.ReadAllText(path));
+    }
+
+    [Fact]
+    public void HttpGetAndPost()
+    {
+        string url;
+        using (Serve("{\"a\":1}", out url))
+        {
+            Assert.Equal("{\"a\":1}", Run("ikun.http_get@@" + url + "data.json"));
+            Assert.Equal("a=1 b", Run("ikun.http_post@@" + url + " a=1 b"));
+        }
     }
 
     [Fact]
