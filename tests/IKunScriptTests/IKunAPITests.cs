@@ -91,6 +91,13 @@ public class IKunAPITests
     }
 
     [Fact]
+    public void OperationComputesPower()
+    {
+        Assert.Equal("8.00", Run("ikun.operation@@2^3"));
+        Assert.Equal("9.00", Run("ikun.operation@@1+2^3"));
+    }
+
+    [Fact]
     public void RegularExpression()
     {
         Assert.Equal("123", Run("ikun.regular@@\\d+ abc 123"));

@@ -314,6 +314,9 @@ namespace IKunScriptLibrary
                         if (num2 == decimal.Zero) return "DivNumZero";
                         num1 = num1 / num2;
                         break;
+                    case "^":
+                        num1 = (decimal)Math.Pow((double)num1, (double)num2);
+                        break;
                 }
                 input = input.Replace(match.Value, string.Format("{0:f2}", num1));
                 match = regex.Match(input);
