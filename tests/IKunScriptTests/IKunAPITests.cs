@@ -133,6 +133,16 @@ public class IKunAPITests
     }
 
     [Fact]
+    public void FileWriteAppendsAllText()
+    {
+        string path = TempPath("w.txt");
+        Run("ikun.file_w@@" + path + " hello world");
+        Assert.Equal("hello world", Run("ikun.file_r@@" + path));
+        Run("ikun.file_w@@" + path + " again");
+        Assert.Equal("hello worldagain", Run("ikun.file_r@@" + path));
+    }
+
+    [Fact]
     public void AesRoundTrip()
     {
         string cipher = Run("ikun.aes_e@@hello k1");

@@ -436,7 +436,7 @@ namespace IKunScriptLibrary
                 {
                     //如果文件不存在 就要新创建文件
                     if (!FileManager.Exists(strings[0])) FileManager.Create(strings[0]).Close();
-                    FileManager.Write(strings[0], strings[1]);
+                    FileManager.Write(strings[0], api.Substring(strings[0].Length + 1));
                     return strings[0];
                 }
             }
