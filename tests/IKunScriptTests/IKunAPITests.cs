@@ -200,6 +200,14 @@ public class IKunAPITests
     }
 
     [Fact]
+    public void DefineFunction()
+    {
+        Assert.Equal("ikun.greet", Run("ikun.def_function@@greet ikun.regular@@\\w+ "));
+        Assert.Equal("hello", Run("ikun.greet@@hello world"));
+        Assert.Equal("Insufficient parameter", Run("ikun.def_function@@lonely"));
+    }
+
+    [Fact]
     public void BackgroundLine()
     {
         string path = TempPath("thread.txt");

@@ -913,10 +913,16 @@ namespace IKunScriptLibrary
             return ml;
         }
 
+        /// <summary>
+        /// Define the API ikun.NAME, which runs BODY followed by its argument
+        /// </summary>
         private string DefFunction(string str)
         {
-            string go = "";
-            return go;
+            string[] strings = str.Split(new char[] { ' ' }, 2);
+            if (strings.Length < 2) return "Insufficient parameter";
+            string body = strings[1];
+            if (!CustomAPI(strings[0], arg => RunAPI(body + arg).result)) return "api exists ikun." + strings[0];
+            return "ikun." + strings[0];
         }
     }
 }
