@@ -231,6 +231,22 @@ public class IKunAPITests
     }
 
     [Fact]
+    public void UpdateCheck()
+    {
+        string url;
+        using (Serve("{\"name\":\"IKun\",\"Version\":\"1.2.0\",\"download\":\"http://127.0.0.1/ikun.zip\"}", out url))
+        {
+            string answer = new IKunAPI().InspectLatestVersion(url);
+            Assert.Contains("1.2.0", answer);
+            Assert.Contains("http://127.0.0.1/ikun.zip", answer);
+        }
+        using (Serve("{\"name\":\"IKun\",\"Version\":\"1.0.0\"}", out url))
+        {
+            Assert.Equal("No updated version found", new IKunAPI().InspectLatestVersion(url));
+        }
+    }
+
+    [Fact]
     public void WrongCalls()
     {
         Assert.StartsWith("none api, ", Run("ikun.nothing@@x"));

@@ -810,6 +810,12 @@ namespace IKunScriptLibrary
 
         public string InspectLatestVersion(string str)
         {
+            LatestVersionData data = DataTool.FromJSON<LatestVersionData>(HttpAPI.GET(str));
+            Version version;
+            if (data != null && Version.TryParse(data.Version, out version) && version > GetType().Assembly.GetName().Version)
+            {
+                return data.name + " " + data.Version + "\n" + data.explanation + "\n" + string.Join("\n", data.updateContent ?? new string[0]) + "\n" + data.download;
+            }
             return "No updated version found";
         }
 
