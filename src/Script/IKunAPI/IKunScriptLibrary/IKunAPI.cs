@@ -812,7 +812,7 @@ namespace IKunScriptLibrary
         {
             LatestVersionData data = DataTool.FromJSON<LatestVersionData>(HttpAPI.GET(str));
             Version version;
-            if (data != null && Version.TryParse(data.Version, out version) && version > GetType().Assembly.GetName().Version)
+            if (data != null && Version.TryParse(data.Version, out version) && version > typeof(IKunAPI).Assembly.GetName().Version)
             {
                 return data.name + " " + data.Version + "\n" + data.explanation + "\n" + string.Join("\n", data.updateContent ?? new string[0]) + "\n" + data.download;
             }
