@@ -88,6 +88,7 @@ public class IKunAPITests
         Run("ikun.string@@opx===5");
         Assert.Equal("10.00", Run("ikun.operation@@ikun.string@@opx*2"));
         Assert.Equal("DivNumZero", Run("ikun.operation@@1/0"));
+        Assert.Equal("42.00", Run("ikun.operation@@2*3+12*3"));
     }
 
     [Fact]
@@ -126,6 +127,8 @@ public class IKunAPITests
         Directory.CreateDirectory(folder);
         string path = Path.Combine(folder, "a.txt");
         Assert.Equal(path, Run("ikun.file_c@@" + path + " hello file"));
+        Assert.Equal("hello file", Run("ikun.file_r@@" + path));
+        Run("ikun.file_c@@" + path + " other");
         Assert.Equal("hello file", Run("ikun.file_r@@" + path));
         Assert.Contains(path, Run("ikun.file_l@@" + folder));
         Assert.Equal("Delete " + folder, Run("ikun.file_d@@" + folder));
@@ -189,6 +192,7 @@ public class IKunAPITests
     public void Reflection()
     {
         Assert.Equal("a+b", Run("ikun.reflection@@IKunAPITests,IKunScriptTests.Join a b"));
+        Assert.Equal("ab", Run("ikun.reflection@@System.String.Concat a b"));
     }
 
     [Fact]

@@ -83,19 +83,25 @@ namespace IKunScriptLibrary
         /// <returns></returns>
         public static bool SetString(string name, string text)
         {
-            if (iKunAPI.apiStringVariate.ContainsKey(name))
+            lock (iKunAPI.apiStringVariate)
             {
-                iKunAPI.apiStringVariate[name] = text;
-                return iKunAPI.apiStringVariate[name] == text;
+                if (iKunAPI.apiStringVariate.ContainsKey(name))
+                {
+                    iKunAPI.apiStringVariate[name] = text;
+                    return iKunAPI.apiStringVariate[name] == text;
+                }
             }
             return false;
         }
 
         public static bool AddString(string name, string text)
         {
-            if (iKunAPI.apiStringVariate.ContainsKey(name)) return false;
-            iKunAPI.apiStringVariate.Add(name, text);
-            return iKunAPI.apiStringVariate.ContainsKey(name);
+            lock (iKunAPI.apiStringVariate)
+            {
+                if (iKunAPI.apiStringVariate.ContainsKey(name)) return false;
+                iKunAPI.apiStringVariate.Add(name, text);
+                return iKunAPI.apiStringVariate.ContainsKey(name);
+            }
         }
 
         public static bool SetIKunObject<T>(string name, T obj)
@@ -125,7 +131,10 @@ namespace IKunScriptLibrary
 
         public static string GetString(string name) 
         {
-            if (iKunAPI.apiStringVariate.ContainsKey(name)) return iKunAPI.apiStringVariate[name];
+            lock (iKunAPI.apiStringVariate)
+            {
+                if (iKunAPI.apiStringVariate.ContainsKey(name)) return iKunAPI.apiStringVariate[name];
+            }
             return string.Empty;
         }
 
@@ -157,12 +166,12 @@ namespace IKunScriptLibrary
             string[] api_s = api.Split(' ');
             string api_str = api_s[0];
             string[] s_api = api_str.Split('.');
-            if (s_api.Length != 2)
+            if (s_api.Length < 2)
             {
                 return "The API was called in an incorrect way";
             }
-            string type_str = s_api[0];
-            string fun_str = s_api[1];
+            string type_str = api_str.Substring(0, api_str.LastIndexOf('.'));
+            string fun_str = s_api[s_api.Length - 1];
             Type type = Type.GetType(type_str);
             if (type == null)
             {
@@ -318,7 +327,7 @@ namespace IKunScriptLibrary
                         num1 = (decimal)Math.Pow((double)num1, (double)num2);
                         break;
                 }
-                input = input.Replace(match.Value, string.Format("{0:f2}", num1));
+                input = input.Remove(match.Index, match.Length).Insert(match.Index, string.Format("{0:f2}", num1));
                 match = regex.Match(input);
             }
 
@@ -340,7 +349,7 @@ namespace IKunScriptLibrary
                         num1 = num1 - num2;
                         break;
                 }
-                input = input.Replace(match1.Value, string.Format("{0:f2}", num1));
+                input = input.Remove(match1.Index, match1.Length).Insert(match1.Index, string.Format("{0:f2}", num1));
                 match1 = Ikunregex.Match(input);
             }
             return input;
@@ -353,7 +362,7 @@ namespace IKunScriptLibrary
                 string[] strings = api.Split(' ');
 
 
-                if (!FileManager.Exists(api))
+                if (!FileManager.Exists(strings[0]))
                 {
                     if (strings.Length > 1)
                     {
@@ -571,9 +580,12 @@ namespace IKunScriptLibrary
                 if(!str.Contains("==="))
                 {
                     string[] strings_0 = Regex.Split(str, "@@", RegexOptions.IgnoreCase);                       
-                    if (apiStringVariate.ContainsKey(strings_0[1]))
+                    lock (apiStringVariate)
                     {
-                        return new IKunExeStatus(1, apiStringVariate[strings_0[1]]);
+                        if (apiStringVariate.ContainsKey(strings_0[1]))
+                        {
+                            return new IKunExeStatus(1, apiStringVariate[strings_0[1]]);
+                        }
                     }
                     return new IKunExeStatus(1, "null");
                 }
@@ -589,33 +601,39 @@ namespace IKunScriptLibrary
                 {
                     return new IKunExeStatus(3, "Names can only be letters");
                 }
-                if(!apiStringVariate.ContainsKey(strings[1]))
+                lock (apiStringVariate)
                 {
-                    apiStringVariate.Add(strings[1], string.Empty);
-                }    
+                    if(!apiStringVariate.ContainsKey(strings[1]))
+                    {
+                        apiStringVariate.Add(strings[1], string.Empty);
+                    }
+                }
                 sb = strings1[1];
                 if (sb.Contains("&string&"))
                 {
                     string[] strings_sb = Regex.Split(sb, "&string&", RegexOptions.IgnoreCase);
-                    if (apiStringVariate.ContainsKey(strings_sb[1]))
+                    lock (apiStringVariate)
                     {
-                        string segment = string.Empty;
-                        for (int i = 1; i < strings_sb.Length; i++)
+                        if (apiStringVariate.ContainsKey(strings_sb[1]))
                         {
-                            segment += apiStringVariate[strings_sb[i]];
+                            string segment = string.Empty;
+                            for (int i = 1; i < strings_sb.Length; i++)
+                            {
+                                segment += apiStringVariate[strings_sb[i]];
+                            }
+                            segment = strings_sb[0]+segment;
+                            apiStringVariate[strings[1]] = segment;
+                            return new IKunExeStatus(1, segment);
                         }
-                        segment = strings_sb[0]+segment;
-                        apiStringVariate[strings[1]] = segment;
-                        return new IKunExeStatus(1, segment);
                     }
                 }
                 if (strings1[1].Contains("ikun."))
                 {
                     IKunExeStatus test = RunAPI(strings1[1]);
-                    apiStringVariate[strings[1]] = test.result;
+                    lock (apiStringVariate) apiStringVariate[strings[1]] = test.result;
                     return test;
                 }
-                apiStringVariate[strings[1]] = sb;
+                lock (apiStringVariate) apiStringVariate[strings[1]] = sb;
                 status = 1;
             }
             catch
@@ -638,9 +656,12 @@ namespace IKunScriptLibrary
             {
                 return str;
             }
-            foreach (var item in apiStringVariate)
+            lock (apiStringVariate)
             {
-                str = str + "\n" + item.Key + " === " + item.Value;
+                foreach (var item in apiStringVariate)
+                {
+                    str = str + "\n" + item.Key + " === " + item.Value;
+                }
             }
             return str;
         }
@@ -650,13 +671,16 @@ namespace IKunScriptLibrary
         /// </summary>
         public string RemoveString(string s)
         {
-            if (iKunAPI.apiStringVariate.ContainsKey(s)&& apiStringVariate.Remove(s))
+            lock (apiStringVariate)
             {
-                return s + "===null";
-            }
-            else
-            {
-                return "none "+s;
+                if (iKunAPI.apiStringVariate.ContainsKey(s)&& apiStringVariate.Remove(s))
+                {
+                    return s + "===null";
+                }
+                else
+                {
+                    return "none "+s;
+                }
             }
         }
 
@@ -884,32 +908,33 @@ namespace IKunScriptLibrary
 
         private string _StartPing(string ipStr, string data = "test data abcabc", int timeout = 120)
         {
-            Ping pingSender = new Ping();
-
-            // Wait 120 milliseconds for replies.
-            PingOptions options = new PingOptions();
-
-            // Use the default Ttl value which is 128,
-            // but change the fragmentation behavior.
-            options.DontFragment = true;
-
-            // Create a buffer of x bytes of data to be transmitted.
-            byte[] buffer = Encoding.ASCII.GetBytes(data);
-            PingReply reply = pingSender.Send(ipStr, timeout, buffer, options);
-
-            // Display the network latency.
-            if (reply.Status == IPStatus.Success)
+            using (Ping pingSender = new Ping())
             {
-                string str = "\nIP：" + reply.Address.ToString();
-                str += "\n往返时间：" + reply.RoundtripTime;
-                str += "\nTTL：" + reply.Options.Ttl;
-                str += "\n是否控制数据包的分段：" + reply.Options.DontFragment;
-                str += "\n缓冲区大小：" + reply.Buffer.Length;
-                return str;
-            }
-            else
-            {
-                return reply.Status.ToString();
+                // Wait 120 milliseconds for replies.
+                PingOptions options = new PingOptions();
+
+                // Use the default Ttl value which is 128,
+                // but change the fragmentation behavior.
+                options.DontFragment = true;
+
+                // Create a buffer of x bytes of data to be transmitted.
+                byte[] buffer = Encoding.ASCII.GetBytes(data);
+                PingReply reply = pingSender.Send(ipStr, timeout, buffer, options);
+
+                // Display the network latency.
+                if (reply.Status == IPStatus.Success)
+                {
+                    string str = "\nIP：" + reply.Address.ToString();
+                    str += "\n往返时间：" + reply.RoundtripTime;
+                    str += "\nTTL：" + reply.Options.Ttl;
+                    str += "\n是否控制数据包的分段：" + reply.Options.DontFragment;
+                    str += "\n缓冲区大小：" + reply.Buffer.Length;
+                    return str;
+                }
+                else
+                {
+                    return reply.Status.ToString();
+                }
             }
         }
 
