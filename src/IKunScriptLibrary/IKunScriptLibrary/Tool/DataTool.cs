@@ -22,8 +22,7 @@ namespace IKunScriptLibrary
         {
             try
             {
-                T t = JsonConvert.DeserializeObject<T>(input);
-                return t;
+                return JsonConvert.DeserializeObject<T>(input);
             }
             catch
             {

@@ -19,8 +19,7 @@ namespace IKunScriptLibrary
                     {
                         using (StreamReader rsm = new StreamReader(stream))
                         {
-                            string returnData = rsm.ReadToEnd();
-                            return returnData;
+                            return rsm.ReadToEnd();
                         }
                     }
 
@@ -53,8 +52,7 @@ namespace IKunScriptLibrary
                 {
                     using (StreamReader rsm = new StreamReader(stream))
                     {
-                        string returnData = rsm.ReadToEnd();
-                        return returnData;
+                        return rsm.ReadToEnd();
                     }
                 }
 

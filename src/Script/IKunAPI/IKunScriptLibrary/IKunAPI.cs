@@ -238,13 +238,11 @@ namespace IKunScriptLibrary
         public string Local_info(string api)
         {
             string info = Dns.GetHostName();
-            IPAddress[] test = System.Net.Dns.GetHostAddresses(info);
+            IPAddress[] test = Dns.GetHostAddresses(info);
             foreach (var ip in test)
                 info += "\n" + ip.ToString();
-            OperatingSystem osInfo = Environment.OSVersion;
-            info += "\n" + osInfo.VersionString;
-            string thread = Environment.ProcessorCount.ToString()+" cpu thread";
-            info += "\n" + thread;
+            info += "\n" + Environment.OSVersion.VersionString;
+            info += "\n" + Environment.ProcessorCount + " cpu thread";
             return info;
         }
 
@@ -284,8 +282,7 @@ namespace IKunScriptLibrary
                     if (t_input[i].Contains("ikun.string@@"))
                     {
                         string ss = t_input[i];
-                        IKunExeStatus iKunExeStatus = iKunAPI.Variate(ss);
-                        input = input.Replace(ss, iKunExeStatus.result);
+                        input = input.Replace(ss, iKunAPI.Variate(ss).result);
                     }
                 }
             }
@@ -308,8 +305,7 @@ namespace IKunScriptLibrary
 
             while (match.Success)
             {
-                GroupCollection groups;
-                groups = match.Groups;
+                GroupCollection groups = match.Groups;
 
                 decimal num1 = Convert.ToDecimal(groups["NUM1"].Value);
                 decimal num2 = Convert.ToDecimal(groups["NUM2"].Value);
@@ -336,8 +332,7 @@ namespace IKunScriptLibrary
 
             while (match1.Success)
             {
-                GroupCollection groups;
-                groups = match1.Groups;
+                GroupCollection groups = match1.Groups;
                 decimal num1 = Convert.ToDecimal(groups["NUM1"].Value);
                 decimal num2 = Convert.ToDecimal(groups["NUM2"].Value);
                 switch (groups["OP"].Value)
@@ -596,8 +591,7 @@ namespace IKunScriptLibrary
                 {
                     return new IKunExeStatus(3, "null b");
                 }
-                bool result = Regex.IsMatch(strings[1], "^[A-Za-z]+$");
-                if (!result)
+                if (!Regex.IsMatch(strings[1], "^[A-Za-z]+$"))
                 {
                     return new IKunExeStatus(3, "Names can only be letters");
                 }
@@ -755,8 +749,7 @@ namespace IKunScriptLibrary
                         com = string.Empty;
                         for (int i = 0; i < sss.Length; i++)
                         {
-                            bool result = Regex.IsMatch(sss[i], IkunR);
-                            if (result)
+                            if (Regex.IsMatch(sss[i], IkunR))
                             {
                                 Match ss = Regex.Match(sss[i], IkunR);
                                 if(string.IsNullOrEmpty(com))
@@ -825,9 +818,7 @@ namespace IKunScriptLibrary
             string str = string.Empty;
             for (int i = 0; i < api.Length; i++)
             {
-                string str1 = api[i];
-                string result = RunAPI(str1).result;
-                str = str + "\n"  + result;       
+                str = str + "\n" + RunAPI(api[i]).result;
             }
             return str;
         }
@@ -940,7 +931,6 @@ namespace IKunScriptLibrary
 
         private string CMD(string ml)
         {
-            string[] strings = ml.Split(' ');
             return ml;
         }
 
