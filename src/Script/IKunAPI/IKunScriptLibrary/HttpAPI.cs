@@ -17,9 +17,9 @@ namespace IKunScriptLibrary
                 {
                     using (var stream = httpWebResponse.GetResponseStream())
                     {
-                        using (StreamReader rsm = new StreamReader(stream))
+                        using (StreamReader reader = new StreamReader(stream))
                         {
-                            return rsm.ReadToEnd();
+                            return reader.ReadToEnd();
                         }
                     }
 
@@ -50,9 +50,9 @@ namespace IKunScriptLibrary
                 HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 using (var stream = httpWebResponse.GetResponseStream())
                 {
-                    using (StreamReader rsm = new StreamReader(stream))
+                    using (StreamReader reader = new StreamReader(stream))
                     {
-                        return rsm.ReadToEnd();
+                        return reader.ReadToEnd();
                     }
                 }
 

@@ -155,10 +155,10 @@ namespace IKunScriptLibrary
         /// <param name="userReturnMessage"></param>
         public static bool CustomAPI(string apiName, IKunUserAPIMethod userReturnMessage)
         {
-            string keey = "ikun."+apiName;
-            if (iKunAPI.apiDictionary.ContainsKey(keey)) return false;
-            iKunAPI.apiDictionary.Add(keey, userReturnMessage);
-            return iKunAPI.apiDictionary.ContainsKey(keey);
+            string key = "ikun."+apiName;
+            if (iKunAPI.apiDictionary.ContainsKey(key)) return false;
+            iKunAPI.apiDictionary.Add(key, userReturnMessage);
+            return iKunAPI.apiDictionary.ContainsKey(key);
         }
 
         private string Reflection(string api)
@@ -182,11 +182,11 @@ namespace IKunScriptLibrary
             {
                 return "null:" + fun_str;
             }
-            string[] api_Second = new string[api_s.Length - 1];
-            Array.Copy(api_s, 1, api_Second, 0, api_s.Length - 1);
+            string[] api_args = new string[api_s.Length - 1];
+            Array.Copy(api_s, 1, api_args, 0, api_s.Length - 1);
             try
             {
-                Object returnValue = methodInfo.Invoke(null, new object[] { api_Second });
+                Object returnValue = methodInfo.Invoke(null, new object[] { api_args });
                 if (methodInfo.ReturnType != typeof(void))
                 {
                     return returnValue.ToString();
@@ -205,24 +205,24 @@ namespace IKunScriptLibrary
             try
             {
                 string[] directorys = Directory.GetDirectories(path);
-                string lfl = string.Empty;
+                string directoriesValue = string.Empty;
                 if (directorys.Length != 0)
                 {
-                    lfl = directorys[0];
+                    directoriesValue = directorys[0];
                     for (int i = 1; i < directorys.Length; i++)
                     {
-                        lfl = lfl + "\n" + directorys[i];
+                        directoriesValue = directoriesValue + "\n" + directorys[i];
                     }
-                    result = lfl;
+                    result = directoriesValue;
                 }
-                string[] fils = Directory.GetFiles(path);
+                string[] files = Directory.GetFiles(path);
                 string filesValue = string.Empty;
-                if (fils.Length != 0)
+                if (files.Length != 0)
                 {
-                    filesValue = fils[0];
-                    for (int i = 1; i < fils.Length; i++)
+                    filesValue = files[0];
+                    for (int i = 1; i < files.Length; i++)
                     {
-                        filesValue = filesValue + "\n" + fils[i];
+                        filesValue = filesValue + "\n" + files[i];
                     }
                    result +=  "\n" + filesValue;
                 }
@@ -238,8 +238,8 @@ namespace IKunScriptLibrary
         public string Local_info(string api)
         {
             string info = Dns.GetHostName();
-            IPAddress[] test = Dns.GetHostAddresses(info);
-            foreach (var ip in test)
+            IPAddress[] addresses = Dns.GetHostAddresses(info);
+            foreach (var ip in addresses)
                 info += "\n" + ip.ToString();
             info += "\n" + Environment.OSVersion.VersionString;
             info += "\n" + Environment.ProcessorCount + " cpu thread";
@@ -249,21 +249,21 @@ namespace IKunScriptLibrary
         public string Regular(string api)
         {
             string[] apistrs = api.Split(' ');
-            string test = string.Empty;
+            string text = string.Empty;
             string regex = apistrs[0];
             for (int i = 1; i < apistrs.Length; i++)
             {
-                if (string.IsNullOrEmpty(test))
+                if (string.IsNullOrEmpty(text))
                 {
-                    test = apistrs[i];
+                    text = apistrs[i];
                 }
                 else
                 {
-                    test = test + " " + apistrs[i];
+                    text = text + " " + apistrs[i];
                 }
             }
 
-            Match match = Regex.Match(test, regex);
+            Match match = Regex.Match(text, regex);
 
             return match.Value;
         }
@@ -276,13 +276,13 @@ namespace IKunScriptLibrary
             input = input.Replace(" ", string.Empty);
             if (input.Contains("ikun.string@@"))
             {
-                string[] t_input = input.Split('+','-','*','^','/');
-                for (int i = 0; i < t_input.Length; i++)
+                string[] terms = input.Split('+','-','*','^','/');
+                for (int i = 0; i < terms.Length; i++)
                 {
-                    if (t_input[i].Contains("ikun.string@@"))
+                    if (terms[i].Contains("ikun.string@@"))
                     {
-                        string ss = t_input[i];
-                        input = input.Replace(ss, iKunAPI.Variate(ss).result);
+                        string term = terms[i];
+                        input = input.Replace(term, iKunAPI.Variate(term).result);
                     }
                 }
             }
@@ -295,13 +295,13 @@ namespace IKunScriptLibrary
         public string compute(string input)
         {
             string value = @"[\-]?([0-9]{1,}\.?[0-9]*)";
-            string strRegex = @"(?<NUM1>" + value + @")(?<OP>[\*\/\^])(?<NUM2>" + value + ")"; //乘除运算正则表达式
-            string IkunRegex = @"(?<NUM1>" + value + @")(?<OP>[\+\-])(?<NUM2>" + value + ")"; //加减运算正则表达式
-            Regex regex = new Regex(strRegex);
-            Regex Ikunregex = new Regex(IkunRegex);
+            string mulDivPattern = @"(?<NUM1>" + value + @")(?<OP>[\*\/\^])(?<NUM2>" + value + ")"; //乘除运算正则表达式
+            string addSubPattern = @"(?<NUM1>" + value + @")(?<OP>[\+\-])(?<NUM2>" + value + ")"; //加减运算正则表达式
+            Regex mulDivRegex = new Regex(mulDivPattern);
+            Regex addSubRegex = new Regex(addSubPattern);
             //先做乘除运算
 
-            Match match = regex.Match(input);
+            Match match = mulDivRegex.Match(input);
 
             while (match.Success)
             {
@@ -324,11 +324,11 @@ namespace IKunScriptLibrary
                         break;
                 }
                 input = input.Remove(match.Index, match.Length).Insert(match.Index, string.Format("{0:f2}", num1));
-                match = regex.Match(input);
+                match = mulDivRegex.Match(input);
             }
 
             //做加减运算
-            Match match1 = Ikunregex.Match(input);
+            Match match1 = addSubRegex.Match(input);
 
             while (match1.Success)
             {
@@ -345,7 +345,7 @@ namespace IKunScriptLibrary
                         break;
                 }
                 input = input.Remove(match1.Index, match1.Length).Insert(match1.Index, string.Format("{0:f2}", num1));
-                match1 = Ikunregex.Match(input);
+                match1 = addSubRegex.Match(input);
             }
             return input;
         }
@@ -364,12 +364,12 @@ namespace IKunScriptLibrary
                         FileManager.Create(strings[0]).Close();
                         if (strings.Length > 2)
                         {
-                            string jj = strings[1];
+                            string text = strings[1];
                             for (int i = 2; i < strings.Length; i++)
                             {
-                                jj = jj + " " + strings[i];
+                                text = text + " " + strings[i];
                             }
-                            FileManager.Write(strings[0], jj);
+                            FileManager.Write(strings[0], text);
                             return strings[0];
                         }
                         else
@@ -623,9 +623,9 @@ namespace IKunScriptLibrary
                 }
                 if (strings1[1].Contains("ikun."))
                 {
-                    IKunExeStatus test = RunAPI(strings1[1]);
-                    lock (apiStringVariate) apiStringVariate[strings[1]] = test.result;
-                    return test;
+                    IKunExeStatus apiStatus = RunAPI(strings1[1]);
+                    lock (apiStringVariate) apiStringVariate[strings[1]] = apiStatus.result;
+                    return apiStatus;
                 }
                 lock (apiStringVariate) apiStringVariate[strings[1]] = sb;
                 status = 1;
@@ -714,51 +714,51 @@ namespace IKunScriptLibrary
                 string api = iKunAPIInfo.api;
 
                 //截取头
-                string[] bF = Regex.Split(api, "@@", RegexOptions.IgnoreCase);
+                string[] apiParts = Regex.Split(api, "@@", RegexOptions.IgnoreCase);
                 //判断头
-                if (bF.Length < 1)
+                if (apiParts.Length < 1)
                 {
                     return new IKunExeStatus(3, "The API was called in an incorrect way");
                 }
 
                 //判断ikun.string开头
-                if (bF[0].Contains("ikun.string"))
+                if (apiParts[0].Contains("ikun.string"))
                 {
                     return iKunAPI.Variate(api);
                 }
 
-                if (bF.Length < 2)
+                if (apiParts.Length < 2)
                 {
                     return new IKunExeStatus(3, "The API was called in an incorrect way");
                 }
 
                 //判断是否有这个API
-                if (iKunAPI.apiDictionary.ContainsKey(bF[0]))
+                if (iKunAPI.apiDictionary.ContainsKey(apiParts[0]))
                 {
-                    if (bF[0].Contains("ikun.operation")) 
+                    if (apiParts[0].Contains("ikun.operation")) 
                     {
                         return new IKunExeStatus(1, iKunAPI.operation(api.Replace("ikun.operation@@", string.Empty)));
                     }
 
                     if (api.Contains("ikun.string"))
                     {
-                        string com = api.Replace(bF[0] + "@@", string.Empty);
-                        string IkunR = "ikun\\.string@@\\w+";
+                        string com = api.Replace(apiParts[0] + "@@", string.Empty);
+                        string stringRegex = "ikun\\.string@@\\w+";
 
-                        string[] sss = com.Split(' ');
+                        string[] words = com.Split(' ');
                         com = string.Empty;
-                        for (int i = 0; i < sss.Length; i++)
+                        for (int i = 0; i < words.Length; i++)
                         {
-                            if (Regex.IsMatch(sss[i], IkunR))
+                            if (Regex.IsMatch(words[i], stringRegex))
                             {
-                                Match ss = Regex.Match(sss[i], IkunR);
+                                Match match = Regex.Match(words[i], stringRegex);
                                 if(string.IsNullOrEmpty(com))
                                 {
-                                    com = iKunAPI.Variate(ss.Value).result;
+                                    com = iKunAPI.Variate(match.Value).result;
                                 }
                                 else
                                 {
-                                    com = com + " " + iKunAPI.Variate(ss.Value).result;
+                                    com = com + " " + iKunAPI.Variate(match.Value).result;
                                 }
 
                             }
@@ -766,18 +766,18 @@ namespace IKunScriptLibrary
                             {
                                 if (string.IsNullOrEmpty(com))
                                 {
-                                    com = sss[i];
+                                    com = words[i];
                                 }
                                 else
                                 {
-                                    com = com + " " + sss[i];
+                                    com = com + " " + words[i];
                                 }
                             }
                                 
                         }
-                        return new IKunExeStatus(1, iKunAPI.apiDictionary[bF[0]].Invoke(com));
+                        return new IKunExeStatus(1, iKunAPI.apiDictionary[apiParts[0]].Invoke(com));
                     }
-                    return new IKunExeStatus(1, iKunAPI.apiDictionary[bF[0]].Invoke(api.Substring(bF[0].Length + 2)));
+                    return new IKunExeStatus(1, iKunAPI.apiDictionary[apiParts[0]].Invoke(api.Substring(apiParts[0].Length + 2)));
                 }
                 else
                 {
@@ -795,8 +795,8 @@ namespace IKunScriptLibrary
             try
             {
                 //IkunAPI头
-                string startSing = api.Substring(0, 1);
-                if (startSing.Equals("*")) 
+                string startSign = api.Substring(0, 1);
+                if (startSign.Equals("*")) 
                 {
                     //子线程
                     iKunAPI.ChildThreadExecutiveFunction(null, api.Remove(0, 1));
@@ -929,9 +929,9 @@ namespace IKunScriptLibrary
             }
         }
 
-        private string CMD(string ml)
+        private string CMD(string command)
         {
-            return ml;
+            return command;
         }
 
         /// <summary>
